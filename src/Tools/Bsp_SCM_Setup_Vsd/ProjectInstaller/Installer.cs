@@ -7,7 +7,6 @@ namespace ProjectInstaller
     using System.IO;
     using Microsoft.Win32;
     using System.Windows.Forms;
-    using System.Reflection;
 
     /// <summary>
     /// This is the entry point of the database and source code module installation program. Various actions
